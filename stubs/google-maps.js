@@ -33,16 +33,17 @@
 	}
 	function LatLngBounds(sw, ne) { this.sw = sw; this.ne = ne; }
 	LatLngBounds.prototype.extend = function (p) {
-		this.sw = new LatLng(Math.min(p.lat(), this.sw ? this.sw.lat() : p.lat()), Math.min(p.lng(), this.sw ? this.sw.lng() : p.lng()));
-		this.ne = new LatLng(Math.max(p.lat(), this.ne ? this.ne.lat() : p.lat()), Math.max(p.lng(), this.ne ? this.ne.lng() : p.lng()));
+		var sw = this.sw || p, ne = this.ne || p;
+		this.sw = new LatLng(Math.min(sw.lat(), p.lat()), Math.min(sw.lng(), p.lng()));
+		this.ne = new LatLng(Math.max(ne.lat(), p.lat()), Math.max(ne.lng(), p.lng()));
 	};
 	function Map(div, options) {
 		this.div = div;
 		div.textContent = "";
 		draw(this, "Map" + (options.center ? " centred on " + where(options.center) : "") + ", zoom " + options.zoom);
 	}
-	Map.prototype.fitBounds = function (bounds) { this.bounds = bounds; };
-	Map.prototype.panToBounds = function (bounds) { this.bounds = bounds; };
+	// The text map has no view to move.
+	Map.prototype.fitBounds = Map.prototype.panToBounds = function () {};
 	var Circle = overlay(function (o) { return "Circle of " + o.radius + " m around " + where(o.center); });
 	Circle.prototype.getBounds = function () {
 		var c = this.options.center, dlat = this.options.radius / earthRadius * 180 / Math.PI;
@@ -54,7 +55,7 @@
 		setTimeout(function () { callback(null, maps.DirectionsStatus.ZERO_RESULTS); });
 	};
 	function DirectionsRenderer() {}
-	DirectionsRenderer.prototype.setOptions = function (options) { this.options = options; };
+	DirectionsRenderer.prototype.setOptions = function () {};
 	DirectionsRenderer.prototype.setMap = function (map) { this.map = map; };
 	DirectionsRenderer.prototype.setDirections = function () { draw(this.map, "Route"); };
 	function DistanceMatrixService() {}

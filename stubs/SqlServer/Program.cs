@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 string site = args.Length > 0 ? args[0] : "src";
+byte[] collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 var db = new SqliteConnection("Data Source=:memory:");
 db.Open();
 Execute(File.ReadAllText(Path.Combine(site, "App_Data", "SydaNor.sql")), new());
@@ -32,7 +33,7 @@ void Serve(TcpClient client) {
 	while (ReadMessage(stream, out byte type, out byte[] body)) {
 		if (type == 0x12) Send(stream, new byte[] { 0x00, 0, 11, 0, 6, 0x01, 0, 17, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 0x02 });
 		else if (type == 0x10) Send(stream, LoginAck());
-		else if (type == 0x01) Send(stream, Execute(Encoding.Unicode.GetString(body, BitConverter.ToInt32(body, 0), body.Length - BitConverter.ToInt32(body, 0)), new()));
+		else if (type == 0x01) Send(stream, Execute(Encoding.Unicode.GetString(body.AsSpan(BitConverter.ToInt32(body, 0))), new()));
 		else if (type == 0x03) Send(stream, Rpc(body));
 	}
 	client.Close();
@@ -60,13 +61,14 @@ bool ReadFully(NetworkStream stream, byte[] buffer) {
 
 void Send(NetworkStream stream, byte[] message) {
 	byte packetId = 1;
-	for (int offset = 0; offset < message.Length || offset == 0; offset += 4088) {
+	int offset = 0;
+	do {
 		int length = Math.Min(4088, message.Length - offset);
-		bool last = offset + length >= message.Length;
+		bool last = offset + length == message.Length;
 		stream.Write(new byte[] { 0x04, (byte)(last ? 0x01 : 0x00), (byte)((length + 8) >> 8), (byte)(length + 8), 0, 0, packetId++, 0 });
 		stream.Write(message, offset, length);
-		if (last) break;
-	}
+		offset += length;
+	} while (offset < message.Length);
 }
 
 byte[] LoginAck() {
@@ -76,7 +78,7 @@ byte[] LoginAck() {
 	w.Write((byte)1); w.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
 	BVarChar(w, program); w.Write(new byte[] { 16, 0, 0, 0 });
 	w.Write((byte)0xE3); w.Write((ushort)8); w.Write((byte)7);
-	w.Write((byte)5); w.Write(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); w.Write((byte)0);
+	w.Write((byte)5); w.Write(collation); w.Write((byte)0);
 	w.Write((byte)0xE3); w.Write((ushort)(3 + 2 * "SydaNor".Length)); w.Write((byte)1);
 	BVarChar(w, "SydaNor"); BVarChar(w, "");
 	Done(w, 0, 0);
@@ -159,7 +161,7 @@ void WriteResult(BinaryWriter w, SqliteDataReader reader, List<object[]> rows) {
 		w.Write(0u); w.Write((ushort)0x0001);
 		if (types[i] == typeof(double)) w.Write(new byte[] { 0x6D, 8 });
 		else if (types[i] == typeof(long)) w.Write(new byte[] { 0x26, 8 });
-		else { w.Write((byte)0xE7); w.Write((ushort)8000); w.Write(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); }
+		else { w.Write((byte)0xE7); w.Write((ushort)8000); w.Write(collation); }
 		BVarChar(w, reader.GetName(i));
 	}
 	foreach (var row in rows) {
