@@ -12,7 +12,10 @@ string site = args.Length > 0 ? args[0] : "src";
 byte[] collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 var db = new SqliteConnection("Data Source=:memory:");
 db.Open();
-Execute(File.ReadAllText(Path.Combine(site, "App_Data", "SydaNor.sql")), new());
+using (var load = db.CreateCommand()) {
+	load.CommandText = File.ReadAllText(Path.Combine(site, "App_Data", "SydaNor.sql"));
+	load.ExecuteNonQuery();
+}
 string config = File.ReadAllText(Path.Combine(site, "web.config"));
 int port = int.Parse(Regex.Match(config, @"Data Source=localhost,(\d+)").Groups[1].Value);
 
