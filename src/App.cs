@@ -73,9 +73,9 @@ namespace AspConversion {
 				}else if(countryCode.Equals("ca")){
 					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
 				}
-								// With a size of 5, SqlClient sends at most the first 5 characters
-								// of the supplied code.
-								CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,5).Value = Request["zipcode"].ToString();
+								// SqlClient sends at most Size characters: 5 for a ZIP Code (a ZIP+4 is
+								// cut to its ZIP Code) and 7 for a postal code such as "M5V 2T6".
+								CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,countryCode.Equals("ca") ? 7 : 5).Value = Request["zipcode"].ToString();
 				
 				DataSet dataSet = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
 			
@@ -207,11 +207,13 @@ namespace AspConversion {
 				string unit = Request["unit"].ToString(); 
 				// Get longitude and latitude for the two zips or postal codes entered.
 				SqlCommand CommandText = new SqlCommand();
-				// Both points are read from the us table, filtered by country code as well as by
-				// code.
+				// A US point is read from the us table, filtered by country code as well as by
+				// code; a Canadian point from the ca table, with room for a 7-character postal code.
 				CommandText.CommandText = "SELECT * FROM us WHERE countrycode = @CountryCode AND zipcode = @Zipcode;";
+				if (Request["country1"].ToString().ToLower().Equals("ca"))
+					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
 				CommandText.Parameters.Add("@CountryCode",SqlDbType.VarChar,2).Value = Request["country1"].ToString();
-				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,5).Value = Request["zipcode1"].ToString();
+				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,Request["country1"].ToString().ToLower().Equals("ca") ? 7 : 5).Value = Request["zipcode1"].ToString();
 				
 				DataSet dataSet = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
 				// Format the output		
@@ -220,8 +222,10 @@ namespace AspConversion {
 				// Lookup second zip code
 				CommandText = new SqlCommand();
 				CommandText.CommandText = "SELECT * FROM us WHERE countrycode = @CountryCode AND zipcode = @Zipcode;";
+				if (Request["country2"].ToString().ToLower().Equals("ca"))
+					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
 				CommandText.Parameters.Add("@CountryCode",SqlDbType.VarChar,2).Value = Request["country2"].ToString();
-				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,5).Value = Request["zipcode2"].ToString();
+				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,Request["country2"].ToString().ToLower().Equals("ca") ? 7 : 5).Value = Request["zipcode2"].ToString();
 				
 				DataSet dataSet2 = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
 				// Format the output	
@@ -498,8 +502,8 @@ namespace AspConversion {
 				}else if(countryCode.Equals("ca")){
 					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode";
 				}				
-				// With a size of 5, SqlClient sends at most the first 5 characters of the code.
-				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,5).Value = Request["zipcode"].ToString();
+				// SqlClient sends at most Size characters: 5 for a ZIP Code, 7 for a postal code.
+				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,countryCode.Equals("ca") ? 7 : 5).Value = Request["zipcode"].ToString();
 
 				DataSet dataSet = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
 				// Format the output

@@ -20,9 +20,9 @@ public class PageTests(Site site) {
 
 	[Fact]
 	public void LookupShowsCanadianPostalCode() {
-		// ca row: M5V, Toronto, Ontario, ON; the country is matched in any case.
-		string page = site.Get("Lookup.aspx?zipcode=M5V&country=ca");
-		Assert.Contains("<span id=\"lbl_zip\">Postal Code: M5V</span>", page);
+		// ca row: M5V 2T6, Toronto, Ontario, ON; the country is matched in any case.
+		string page = site.Get("Lookup.aspx?zipcode=M5V+2T6&country=ca");
+		Assert.Contains("<span id=\"lbl_zip\">Postal Code: M5V 2T6</span>", page);
 		Assert.Contains("<span id=\"lbl_city\">Toronto</span>", page);
 		Assert.Contains("<span id=\"lbl_area\">Province: Ontario (ON)</span>", page);
 	}
@@ -39,16 +39,17 @@ public class PageTests(Site site) {
 	// Δlat = 0.0479° = 0.00083601 rad, Δlon = 0.0288° = 0.00050265 rad;
 	// a = sin²(0.00041801) + cos(40.7506°)·cos(40.7985°)·sin²(0.00025133)
 	//   = 1.7473e-7 + 0.57348 · 6.3165e-8 = 2.1095e-7;
-	// c = 2·atan2(√a, √(1−a)) = 9.1859e-4; 3958.754 · c = 3.636 miles → 3.6;
-	// 3.636 · 1.609344 = 5.852 km → 5.9.
+	// c = 2·atan2(√a, √(1−a)) = 9.1859e-4; 3958.754 · c = 3.636 miles → 3.6.
+	// To M5V 2T6 (43.6429, -79.3957), read from the ca table: a = 1.85274e-3, c = 0.0861136,
+	// 340.902 miles · 1.609344 = 548.63 km → 548.6.
 	[Theory]
-	[InlineData("miles", "Distance: 3.6 miles (Beeline)")]
-	[InlineData("KM", "Distance: 5.9 KM (Beeline)")]
-	public void DistanceGivesBeeline(string unit, string beeline) {
-		string page = site.Get($"Distance.aspx?zipcode1=10001&country1=US&zipcode2=10025&country2=US&unit={unit}");
+	[InlineData("10025&country2=US&unit=miles", "Distance: 3.6 miles (Beeline)", "LatLng(40.7985,-73.9684)")]
+	[InlineData("M5V+2T6&country2=CA&unit=KM", "Distance: 548.6 KM (Beeline)", "LatLng(43.6429,-79.3957)")]
+	public void DistanceGivesBeeline(string point2, string beeline, string latLng2) {
+		string page = site.Get($"Distance.aspx?zipcode1=10001&country1=US&zipcode2={point2}");
 		Assert.Contains(beeline, page);
 		Assert.Contains("new google.maps.LatLng(40.7506,-73.9972)", page);
-		Assert.Contains("new google.maps.LatLng(40.7985,-73.9684)", page);
+		Assert.Contains("new google.maps." + latLng2, page);
 	}
 
 	[Fact]
@@ -76,16 +77,16 @@ public class PageTests(Site site) {
 		Assert.Contains("radius: 8046.72,", page);
 	}
 
-	// Around M5V (43.6429, -79.3957), 5 km:
+	// Around M5V 2T6 (43.6429, -79.3957), 5 km:
 	// M5H: Δlat -0.0068 → -0.753, Δlon -0.0131 → -0.990: 1.244 km → 1.2
 	// M6G: Δlat -0.0261 → -2.889, Δlon 0.0268 → 2.026: 3.529 km → 3.5
 	// M4W: Δlat -0.0367 → -4.063, Δlon -0.0182 → -1.376: 4.289 km → 4.3
 	// M4C: Δlat -0.0526 → -5.823, Δlon -0.0774 → -5.851: 8.255 km, outside.
 	[Fact]
 	public void RadiusListsCanadianCodesInKilometres() {
-		string page = site.Get("Radius.aspx?zipcode=M5V&country=CA&radius=5&unit=km");
-		Assert.Contains("M5V Toronto, ON (0  km)<br>M5H Toronto, ON (1.2  km)<br />"
-			+ "M6G Toronto, ON (3.5  km)<br />M4W Toronto, ON (4.3  km)<br />\n", page.Replace("\r", ""));
+		string page = site.Get("Radius.aspx?zipcode=M5V+2T6&country=CA&radius=5&unit=km");
+		Assert.Contains("M5V 2T6 Toronto, ON (0  km)<br>M5H 2N2 Toronto, ON (1.2  km)<br />"
+			+ "M6G 3B7 Toronto, ON (3.5  km)<br />M4W 1A8 Toronto, ON (4.3  km)<br />\n", page.Replace("\r", ""));
 		Assert.Contains("radius: 5000,", page);
 	}
 

@@ -1,4 +1,4 @@
--- The SydaNor tables that the Tools pages read: US ZIP codes and Canadian forward sortation areas.
+-- The SydaNor tables that the Tools pages read: US ZIP codes and Canadian postal codes.
 CREATE TABLE us (
 	zipcode varchar(5) NOT NULL PRIMARY KEY,
 	city varchar(50) NOT NULL,
@@ -24,7 +24,7 @@ INSERT INTO us (zipcode, city, state, statecode, countrycode, latitude, longitud
 ('90210', 'Beverly Hills', 'California', 'CA', 'US', 34.0901, -118.4065);
 
 CREATE TABLE ca (
-	postalcode varchar(3) NOT NULL PRIMARY KEY,
+	postalcode varchar(7) NOT NULL PRIMARY KEY,
 	city varchar(50) NOT NULL,
 	province varchar(50) NOT NULL,
 	provincecode char(2) NOT NULL,
@@ -33,15 +33,15 @@ CREATE TABLE ca (
 );
 
 INSERT INTO ca (postalcode, city, province, provincecode, latitude, longitude) VALUES
-('M5V', 'Toronto', 'Ontario', 'ON', 43.6429, -79.3957),
-('M5H', 'Toronto', 'Ontario', 'ON', 43.6497, -79.3826),
-('M4W', 'Toronto', 'Ontario', 'ON', 43.6796, -79.3775),
-('M6G', 'Toronto', 'Ontario', 'ON', 43.6690, -79.4225),
-('M4C', 'Toronto', 'Ontario', 'ON', 43.6955, -79.3183),
-('M1B', 'Scarborough', 'Ontario', 'ON', 43.8067, -79.1944),
-('L5B', 'Mississauga', 'Ontario', 'ON', 43.5806, -79.6288),
-('L4C', 'Richmond Hill', 'Ontario', 'ON', 43.8828, -79.4403),
-('K1P', 'Ottawa', 'Ontario', 'ON', 45.4215, -75.6972),
-('H2X', 'Montreal', 'Quebec', 'QC', 45.5110, -73.5700),
-('T2P', 'Calgary', 'Alberta', 'AB', 51.0486, -114.0708),
-('V6B', 'Vancouver', 'British Columbia', 'BC', 49.2800, -123.1146);
+('M5V 2T6', 'Toronto', 'Ontario', 'ON', 43.6429, -79.3957),
+('M5H 2N2', 'Toronto', 'Ontario', 'ON', 43.6497, -79.3826),
+('M4W 1A8', 'Toronto', 'Ontario', 'ON', 43.6796, -79.3775),
+('M6G 3B7', 'Toronto', 'Ontario', 'ON', 43.6690, -79.4225),
+('M4C 1B5', 'Toronto', 'Ontario', 'ON', 43.6955, -79.3183),
+('M1B 5K7', 'Scarborough', 'Ontario', 'ON', 43.8067, -79.1944),
+('L5B 2C9', 'Mississauga', 'Ontario', 'ON', 43.5806, -79.6288),
+('L4C 4Y8', 'Richmond Hill', 'Ontario', 'ON', 43.8828, -79.4403),
+('K1P 5G4', 'Ottawa', 'Ontario', 'ON', 45.4215, -75.6972),
+('H2X 1Y4', 'Montreal', 'Quebec', 'QC', 45.5110, -73.5700),
+('T2P 1J9', 'Calgary', 'Alberta', 'AB', 51.0486, -114.0708),
+('V6B 4Y8', 'Vancouver', 'British Columbia', 'BC', 49.2800, -123.1146);
