@@ -56,11 +56,11 @@ namespace AspConversion {
 		}
 	
 		public void Calculate()  {
-			// Any exception ends Calculate without a message, leaving whatever labels were already
+			// Any exception ends Calculate with a message, leaving whatever labels were already
 			// set.
 			try {
 				// The country is lowercased, so "US" and "us" both match. Any other country leaves
-				// CommandText empty, the query fails, and the catch ends the method silently.
+				// CommandText empty, the query fails, and the catch shows that the lookup failed.
 				string countryCode = Request["country"].ToString().ToLower();
 				
 				//Build Query
@@ -156,7 +156,7 @@ namespace AspConversion {
 				// registers the script only once per page.
 				this.Page.ClientScript.RegisterStartupScript(GetType(), "scriptAPI", sbscript.ToString(), true);
 				
-			}catch (Exception){}
+			}catch (Exception){litMessages.Text = "<ul><li>The lookup failed</li></ul>";}
 		}
 	}
 
@@ -423,7 +423,7 @@ namespace AspConversion {
 
 				this.Page.ClientScript.RegisterStartupScript(GetType(), "scriptAPI", sbscript.ToString(), true);
 				
-			}catch (Exception){}
+			}catch (Exception){litMessages.Text = "<ul><li>The distance could not be calculated</li></ul>";}
 		}
 	}
 	
@@ -483,7 +483,7 @@ namespace AspConversion {
 				// rows whose computed distance is exactly 0.
 				double.TryParse(Request["radius"].ToString(),out radius);
 				// Convert Miles to KM 
-				if (unit.Equals("miles"))
+				if (unit.ToLower().Equals("miles"))
 				   radius = radius * 1.609344;
 				// Lookup country and zip code supplied.
 				string countryCode = Request["country"].ToString().ToLower();
@@ -586,7 +586,7 @@ namespace AspConversion {
 								latdiff = ilon - point2longitude;
 								
 								// Calculate miles
-								if(unit.Equals("miles")){
+								if(unit.ToLower().Equals("miles")){
 									// This applies the query's kilometre formula and then divides
 									// by 1.609344 to get miles, rounded to one decimal with
 									// midpoints away from zero. For the 13.4 km example it shows
@@ -594,10 +594,10 @@ namespace AspConversion {
 									zipcode_results = " (" + System.Math.Round(System.Math.Sqrt(System.Math.Pow(londiff*110.7,2)+System.Math.Pow(latdiff*75.6,2))/1.609344,1, MidpointRounding.AwayFromZero) + "  " + unit + ")";
 								}
 								// Calculate kilometres
-								else if(unit.Equals("km")){
+								else if(unit.ToLower().Equals("km")){
 									// In kilometres no division is applied. Any unit other than
-									// "miles" or "km" leaves the previous row's distance text in
-									// zipcode_results.
+									// "miles" or "km", in any case, leaves the previous row's
+									// distance text in zipcode_results.
 									zipcode_results = " (" + System.Math.Round(System.Math.Sqrt(System.Math.Pow(londiff*110.7,2)+System.Math.Pow(latdiff*75.6,2)),1, MidpointRounding.AwayFromZero) + "  " + unit + ")";
 									
 								}
