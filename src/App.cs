@@ -65,19 +65,19 @@ namespace AspConversion {
 				
 				//Build Query
 				// Select country based two letter country code (ie. US or CA).
-    			SqlCommand CommandText = new SqlCommand();
+    			SqlCommand command = new SqlCommand();
 				
 				// Get city, area code, and country code.
 				if (countryCode.Equals("us")){
-					CommandText.CommandText = "SELECT * FROM us WHERE zipcode = @Zipcode;";
+					command.CommandText = "SELECT * FROM us WHERE zipcode = @Zipcode;";
 				}else if(countryCode.Equals("ca")){
-					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
+					command.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
 				}
 								// SqlClient sends at most Size characters: 5 for a ZIP Code (a ZIP+4 is
 								// cut to its ZIP Code) and 7 for a postal code such as "M5V 2T6".
-								CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,countryCode.Equals("ca") ? 7 : 5).Value = Request["zipcode"].ToString();
+								command.Parameters.Add("@ZipCode",SqlDbType.VarChar,countryCode.Equals("ca") ? 7 : 5).Value = Request["zipcode"].ToString();
 				
-				DataSet dataSet = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
+				DataSet dataSet = dt.GetDataSet(command, DataTools.DataSources.SydaNor);
 			
 				// Format the output
 				string city = string.Empty;
@@ -206,28 +206,28 @@ namespace AspConversion {
 			try {
 				string unit = Request["unit"].ToString(); 
 				// Get longitude and latitude for the two zips or postal codes entered.
-				SqlCommand CommandText = new SqlCommand();
+				SqlCommand command = new SqlCommand();
 				// A US point is read from the us table, filtered by country code as well as by
 				// code; a Canadian point from the ca table, with room for a 7-character postal code.
-				CommandText.CommandText = "SELECT * FROM us WHERE countrycode = @CountryCode AND zipcode = @Zipcode;";
+				command.CommandText = "SELECT * FROM us WHERE countrycode = @CountryCode AND zipcode = @Zipcode;";
 				if (Request["country1"].ToString().ToLower().Equals("ca"))
-					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
-				CommandText.Parameters.Add("@CountryCode",SqlDbType.VarChar,2).Value = Request["country1"].ToString();
-				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,Request["country1"].ToString().ToLower().Equals("ca") ? 7 : 5).Value = Request["zipcode1"].ToString();
+					command.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
+				command.Parameters.Add("@CountryCode",SqlDbType.VarChar,2).Value = Request["country1"].ToString();
+				command.Parameters.Add("@ZipCode",SqlDbType.VarChar,Request["country1"].ToString().ToLower().Equals("ca") ? 7 : 5).Value = Request["zipcode1"].ToString();
 				
-				DataSet dataSet = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
+				DataSet dataSet = dt.GetDataSet(command, DataTools.DataSources.SydaNor);
 				// Format the output		
 				DataRow dataRow1 = dataSet.Tables[0].Rows[0];
 
 				// Lookup second zip code
-				CommandText = new SqlCommand();
-				CommandText.CommandText = "SELECT * FROM us WHERE countrycode = @CountryCode AND zipcode = @Zipcode;";
+				command = new SqlCommand();
+				command.CommandText = "SELECT * FROM us WHERE countrycode = @CountryCode AND zipcode = @Zipcode;";
 				if (Request["country2"].ToString().ToLower().Equals("ca"))
-					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
-				CommandText.Parameters.Add("@CountryCode",SqlDbType.VarChar,2).Value = Request["country2"].ToString();
-				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,Request["country2"].ToString().ToLower().Equals("ca") ? 7 : 5).Value = Request["zipcode2"].ToString();
+					command.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode;";
+				command.Parameters.Add("@CountryCode",SqlDbType.VarChar,2).Value = Request["country2"].ToString();
+				command.Parameters.Add("@ZipCode",SqlDbType.VarChar,Request["country2"].ToString().ToLower().Equals("ca") ? 7 : 5).Value = Request["zipcode2"].ToString();
 				
-				DataSet dataSet2 = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
+				DataSet dataSet2 = dt.GetDataSet(command, DataTools.DataSources.SydaNor);
 				// Format the output	
 				DataRow dataRow2 = dataSet2.Tables[0].Rows[0];
 
@@ -495,17 +495,17 @@ namespace AspConversion {
 				}else if(countryCode.Equals("ca")){
 					zipLabel = " Postal Code";
 				}
-				SqlCommand CommandText = new SqlCommand();
+				SqlCommand command = new SqlCommand();
 				// Get longitude and latitude
 				if (countryCode.Equals("us")){
-					CommandText.CommandText = "SELECT * FROM us WHERE zipcode = @Zipcode";
+					command.CommandText = "SELECT * FROM us WHERE zipcode = @Zipcode";
 				}else if(countryCode.Equals("ca")){
-					CommandText.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode";
+					command.CommandText = "SELECT * FROM ca WHERE postalcode = @Zipcode";
 				}				
 				// SqlClient sends at most Size characters: 5 for a ZIP Code, 7 for a postal code.
-				CommandText.Parameters.Add("@ZipCode",SqlDbType.VarChar,countryCode.Equals("ca") ? 7 : 5).Value = Request["zipcode"].ToString();
+				command.Parameters.Add("@ZipCode",SqlDbType.VarChar,countryCode.Equals("ca") ? 7 : 5).Value = Request["zipcode"].ToString();
 
-				DataSet dataSet = dt.GetDataSet(CommandText, DataTools.DataSources.SydaNor);
+				DataSet dataSet = dt.GetDataSet(command, DataTools.DataSources.SydaNor);
 				// Format the output
 				
 				if( dataSet!=null && dataSet.Tables.Count>0 && dataSet.Tables[0].Rows.Count>0) {
@@ -523,7 +523,7 @@ namespace AspConversion {
 					}
 				}
 				
-				SqlCommand CommandText2 = new SqlCommand();
+				SqlCommand command2 = new SqlCommand();
 
 				// This is a flat-earth approximation in kilometres. It uses 110.7 km per degree of
 				// latitude and 75.6 km per degree of longitude. A difference of 0.1° in both gives
@@ -545,14 +545,14 @@ namespace AspConversion {
 					sql = "SELECT city, provincecode AS areacode, longitude, latitude, postalcode AS zipcode, " + theSQL + " AS distance FROM ca WHERE " + theSQL + " <= @Radius ORDER BY " + theSQL + " ASC";
 				}
 				
-				CommandText2.CommandText = sql;
+				command2.CommandText = sql;
 				// Coordinates and radius are passed as floats, so the SQL expression works in the
 				// same units as the C# formula below.
-				CommandText2.Parameters.Add("@Latitude",SqlDbType.Float).Value = ilat;
-				CommandText2.Parameters.Add("@Longitude",SqlDbType.Float).Value = ilon;
-				CommandText2.Parameters.Add("@Radius",SqlDbType.Float).Value = radius;
+				command2.Parameters.Add("@Latitude",SqlDbType.Float).Value = ilat;
+				command2.Parameters.Add("@Longitude",SqlDbType.Float).Value = ilon;
+				command2.Parameters.Add("@Radius",SqlDbType.Float).Value = radius;
 				
-				DataSet dataSet2 = dt.GetDataSet(CommandText2, DataTools.DataSources.SydaNor);
+				DataSet dataSet2 = dt.GetDataSet(command2, DataTools.DataSources.SydaNor);
 
 				
 				int loop1 = 1;
