@@ -582,8 +582,8 @@ namespace AspConversion {
 								// These are the same per-degree differences used in the SQL
 								// expression, so the shown distances match the ones the query
 								// filtered on.
-								londiff = ilat - point2latitude;
-								latdiff = ilon - point2longitude;
+								latdiff = ilat - point2latitude;
+								londiff = ilon - point2longitude;
 								
 								// Calculate miles
 								if(unit.ToLower().Equals("miles")){
@@ -591,14 +591,14 @@ namespace AspConversion {
 									// by 1.609344 to get miles, rounded to one decimal with
 									// midpoints away from zero. For the 13.4 km example it shows
 									// 8.3 miles.
-									zipcode_results = " (" + System.Math.Round(System.Math.Sqrt(System.Math.Pow(londiff*110.7,2)+System.Math.Pow(latdiff*75.6,2))/1.609344,1, MidpointRounding.AwayFromZero) + "  " + unit + ")";
+									zipcode_results = " (" + System.Math.Round(System.Math.Sqrt(System.Math.Pow(latdiff*110.7,2)+System.Math.Pow(londiff*75.6,2))/1.609344,1, MidpointRounding.AwayFromZero) + "  " + unit + ")";
 								}
 								// Calculate kilometres
 								else if(unit.ToLower().Equals("km")){
 									// In kilometres no division is applied. Any unit other than
 									// "miles" or "km", in any case, leaves the previous row's
 									// distance text in zipcode_results.
-									zipcode_results = " (" + System.Math.Round(System.Math.Sqrt(System.Math.Pow(londiff*110.7,2)+System.Math.Pow(latdiff*75.6,2)),1, MidpointRounding.AwayFromZero) + "  " + unit + ")";
+									zipcode_results = " (" + System.Math.Round(System.Math.Sqrt(System.Math.Pow(latdiff*110.7,2)+System.Math.Pow(londiff*75.6,2)),1, MidpointRounding.AwayFromZero) + "  " + unit + ")";
 									
 								}
 				
