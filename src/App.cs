@@ -265,11 +265,11 @@ namespace AspConversion {
 				double c = 2 * System.Math.Atan2(System.Math.Sqrt(a), System.Math.Sqrt(1-a));
 				// 3958.754 is the Earth radius in miles, so c is turned into miles here. For the
 				// one-degree example that is about 69.1 miles.
-				double distanceMiles = 3958.754 * c;
+				double beelineDistance = 3958.754 * c;
 				
 				// Convert miles to KM
 				if (unit.ToUpper() == "KM"){
-					distanceMiles = distanceMiles * 1.609344;
+					beelineDistance = beelineDistance * 1.609344;
 				}
 				// Draw map
 				StringBuilder sbscript = new StringBuilder();
@@ -415,7 +415,7 @@ namespace AspConversion {
 				string unitHtml = HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlEncode(Request.Params["unit"].ToString()));
 				// The beeline value is rounded to one decimal on the server and written into the
 				// script as a fixed number.
-				sbscript.Append("        outputDiv.innerHTML += \"Result:<br/>Distance: \" + distance + ' " + unitHtml + " (Road)<br>' + \"Distance: " + System.Math.Round(distanceMiles,1).ToString() + " " + unitHtml +" (Beeline)\";");
+				sbscript.Append("        outputDiv.innerHTML += \"Result:<br/>Distance: \" + distance + ' " + unitHtml + " (Road)<br>' + \"Distance: " + System.Math.Round(beelineDistance,1) + " " + unitHtml +" (Beeline)\";");
 				sbscript.Append("    }");
 				sbscript.Append("    }");
 				sbscript.Append("}");
