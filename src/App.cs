@@ -529,7 +529,7 @@ namespace AspConversion {
 				// latitude and 75.6 km per degree of longitude. A difference of 0.1° in both gives
 				// √(11.07² + 7.56²) ≈ 13.4 km. The @Radius it is compared with must therefore also
 				// be in kilometres.
-				string theSQL = "SQRT(POWER((@Latitude-latitude)*110.7,2)+POWER((@Longitude-longitude)*75.6,2))";
+				string distanceSql = "SQRT(POWER((@Latitude-latitude)*110.7,2)+POWER((@Longitude-longitude)*75.6,2))";
 				
 				string sql = string.Empty; 
 				
@@ -539,10 +539,10 @@ namespace AspConversion {
 					// filter, and as the sort key. If one copy changes, the other two must change
 					// with it, or rows will show one distance and be filtered by another.
 					// Ascending order puts the nearest row first, which the loop below depends on.
-					sql = "SELECT city, statecode AS areacode, longitude, latitude, zipcode, " + theSQL + " AS distance FROM us WHERE " + theSQL + " <= @Radius ORDER BY " + theSQL + " ASC";
+					sql = "SELECT city, statecode AS areacode, longitude, latitude, zipcode, " + distanceSql + " AS distance FROM us WHERE " + distanceSql + " <= @Radius ORDER BY " + distanceSql + " ASC";
 				}else if (countryCode.Equals("ca")){
 					// Get results from Canadian database instead.
-					sql = "SELECT city, provincecode AS areacode, longitude, latitude, postalcode AS zipcode, " + theSQL + " AS distance FROM ca WHERE " + theSQL + " <= @Radius ORDER BY " + theSQL + " ASC";
+					sql = "SELECT city, provincecode AS areacode, longitude, latitude, postalcode AS zipcode, " + distanceSql + " AS distance FROM ca WHERE " + distanceSql + " <= @Radius ORDER BY " + distanceSql + " ASC";
 				}
 				
 				command2.CommandText = sql;
